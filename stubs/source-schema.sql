@@ -1,0 +1,87 @@
+-- The source database's schema, with only the columns that the connector reads or joins on,
+-- declared with SQL Server's types. A rowversion is declared timestamp and stored as an integer.
+CREATE TABLE [Client] (
+    [Client Number] nvarchar(20) PRIMARY KEY,
+    [Client Name] nvarchar(100),
+    [Client Abbreviation] nvarchar(20),
+    Website nvarchar(100),
+    Comment nvarchar(4000),
+    [Create Date] datetime,
+    [Client Type] nvarchar(50),
+    [InvDefault Bill Recipient] nvarchar(100),
+    [InvDefault Address1] nvarchar(100),
+    [InvDefault Address2] nvarchar(100),
+    [InvDefault Address3] nvarchar(100),
+    [InvDefault Address4] nvarchar(100),
+    upsize_ts timestamp
+);
+
+CREATE TABLE [Client Branch] (
+    Client nvarchar(20),
+    Branch nvarchar(50),
+    Address1 nvarchar(100),
+    Address2 nvarchar(100),
+    Address3 nvarchar(100),
+    Address4 nvarchar(100),
+    Post1 nvarchar(100),
+    Post2 nvarchar(100),
+    Post3 nvarchar(100),
+    Post4 nvarchar(100),
+    Phone nvarchar(30),
+    Fax nvarchar(30),
+    upsize_ts timestamp
+);
+
+CREATE TABLE [Client Contact] (
+    ContactID int PRIMARY KEY,
+    Client nvarchar(100),
+    Name nvarchar(100),
+    [First Name] nvarchar(50),
+    [Second Name] nvarchar(50),
+    [E-mail] nvarchar(100),
+    Phone nvarchar(30),
+    Mobile nvarchar(30),
+    Role nvarchar(50),
+    Fax nvarchar(30),
+    Comment nvarchar(4000),
+    Ext nvarchar(10),
+    Title nvarchar(20),
+    upsize_ts timestamp
+);
+
+CREATE TABLE Job (
+    [Job Code] nvarchar(20) PRIMARY KEY,
+    Client nvarchar(100),
+    [Job Contact] nvarchar(100),
+    ProposalNumber nvarchar(20),
+    Description nvarchar(4000),
+    Comment nvarchar(4000),
+    [Fixed Fee Quote?] bit,
+    [Fixed Fee] money,
+    [Fixed Fee Description] nvarchar(4000),
+    [Job Owner] nvarchar(50),
+    [Date Created] datetime,
+    [Billable Job?] bit,
+    [Job Category] nvarchar(50),
+    [Job Type] nvarchar(50),
+    [Job Status] nvarchar(50),
+    [Bill Recipient] nvarchar(100),
+    [Recipient Role] nvarchar(50),
+    [User Defined 1] nvarchar(100),
+    [User Defined 2] nvarchar(100),
+    [User Defined 3] nvarchar(100),
+    [User Defined 4] nvarchar(100),
+    [User Defined 5] nvarchar(100),
+    [User Defined 6] nvarchar(100),
+    [User Defined 7] nvarchar(100),
+    [User Defined 8] nvarchar(100),
+    [User Defined 9] nvarchar(100),
+    [User Defined 10] nvarchar(100),
+    [User Defined 11] nvarchar(100),
+    [User Defined 12] nvarchar(100),
+    [Billing Address1] nvarchar(100),
+    [Billing Address2] nvarchar(100),
+    [Billing Address3] nvarchar(100),
+    [Billing Address4] nvarchar(100),
+    UPSIZE_TS timestamp
+);
