@@ -107,7 +107,7 @@ namespace ConnectorAbtracSQL
 
                 new ConnectorDefaultMapping(ConnectorMappingEntityType.Company, "Client Number", "Client ID",           AttributeType.String),
                 new ConnectorDefaultMapping(ConnectorMappingEntityType.Company, "Client Abbreviation", "Abbreviation",           AttributeType.String),
-                new ConnectorDefaultMapping(ConnectorMappingEntityType.Company, "Client Abbreviation", "Website",           AttributeType.String),
+                new ConnectorDefaultMapping(ConnectorMappingEntityType.Company, "Website", "Website",           AttributeType.String),
                 new ConnectorDefaultMapping(ConnectorMappingEntityType.Company, "Comment", "Comment",           AttributeType.String),
                 new ConnectorDefaultMapping(ConnectorMappingEntityType.Company, "Create Date", "Date created",           AttributeType.Date),
                 new ConnectorDefaultMapping(ConnectorMappingEntityType.Company, "Client Type", "Client Type",           AttributeType.Date),
