@@ -67,6 +67,11 @@ INSERT INTO Job ([Job Code], Client, [Job Contact], ProposalNumber, [Fixed Fee Q
             return engine.RunImport();
         }
 
+        static string SavedTimestamp()
+        {
+            return (string)Execute(Databases.HostConnectionString, "SELECT value FROM ConnectorConfig WHERE name = 'Last Sync Timestamp'");
+        }
+
         static object Value(ImportEntity entity, string field_name)
         {
             return entity.Attributes.First(a => a.Name == field_name).Value;
@@ -124,7 +129,7 @@ INSERT INTO Job ([Job Code], Client, [Job Contact], ProposalNumber, [Fixed Fee Q
         public void IncrementalImportSavesTheNewestRowversionAndReadsOnlyNewerRows()
         {
             Run();
-            string saved = (string)Execute(Databases.HostConnectionString, "SELECT value FROM ConnectorConfig WHERE name = 'Last Sync Timestamp'");
+            string saved = SavedTimestamp();
             Assert.Equal("9", saved);
 
             Execute(_source, "UPDATE Job SET UPSIZE_TS = 20 WHERE [Job Code] = 'J1'");
@@ -133,7 +138,7 @@ INSERT INTO Job ([Job Code], Client, [Job Contact], ProposalNumber, [Fixed Fee Q
             Assert.Equal(new[] { "J1" }, model.Projects.Select(p => p.Name));
             Assert.Empty(model.Companies);
             Assert.Empty(model.Contacts);
-            Assert.Equal("20", Execute(Databases.HostConnectionString, "SELECT value FROM ConnectorConfig WHERE name = 'Last Sync Timestamp'"));
+            Assert.Equal("20", SavedTimestamp());
         }
 
         [Fact]
