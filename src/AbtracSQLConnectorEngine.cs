@@ -212,7 +212,7 @@ WHERE (c.upsize_ts > ? or b.upsize_ts > ?)";
                     c.Name = reader.GetString("Client Name");
 
                     long clientTimestamp = TSToLong((byte[])reader.GetValue("CTS"));
-                    long branchTimestamp = TSToLong((byte[])reader.GetValue("BTS"));
+                    long branchTimestamp = TSToLong(reader.GetValue("BTS") as byte[]);
 
                     // The newer of the client and branch versions counts, so a change to either
                     // one advances the watermark.

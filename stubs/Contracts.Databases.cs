@@ -163,14 +163,14 @@ namespace Contracts.Databases
         }
 
         /// <summary>
-        /// The value typed as SQL Server hands it over for the column's declared type, or null for a NULL.
+        /// The value typed as SQL Server hands it over for the column's declared type, or DBNull.Value for a NULL.
         /// A rowversion (timestamp), stored as an integer, comes back as its 8 bytes, big-endian.
         /// </summary>
         public object GetValue(string column)
         {
             int i = Ordinal(column);
             if (_reader.IsDBNull(i))
-                return null;
+                return DBNull.Value;
 
             switch (_reader.GetDataTypeName(i).ToLowerInvariant())
             {
