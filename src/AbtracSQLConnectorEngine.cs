@@ -84,7 +84,7 @@ namespace ConnectorAbtracSQL
 
                 // A missing or unparsable stored value becomes 0, so every row is read, as on a
                 // first sync.
-                if (long.TryParse(timestamp_config.value, out last_sync_timestamp) == false)
+                if (long.TryParse(timestamp_config?.value, out last_sync_timestamp) == false)
                     last_sync_timestamp = 0;
 
                 long max_company_ts;

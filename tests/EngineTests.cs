@@ -139,6 +139,11 @@ INSERT INTO Job ([Job Code], Client, [Job Contact], ProposalNumber, [Fixed Fee Q
             Assert.Empty(model.Companies);
             Assert.Empty(model.Contacts);
             Assert.Equal("20", SavedTimestamp());
+
+            // A first setup with no watermark setting at all reads every row.
+            var config = new AbtracSQLDescriber().GetDefaultConfig().Where(c => c.name != "Last Sync Timestamp").ToList();
+            config.Single(c => c.name == "SQL Server Connection String").value = _source;
+            Assert.Equal(2, new AbtracSQLConnectorEngine(new ConnectorInfo { configuration = config }, null, ConnectorRunType.Automatic).RunImport().Projects.Count);
         }
 
         [Fact]
