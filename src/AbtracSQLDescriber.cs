@@ -110,7 +110,7 @@ namespace ConnectorAbtracSQL
                 new ConnectorDefaultMapping(ConnectorMappingEntityType.Company, "Website", "Website",           AttributeType.String),
                 new ConnectorDefaultMapping(ConnectorMappingEntityType.Company, "Comment", "Comment",           AttributeType.String),
                 new ConnectorDefaultMapping(ConnectorMappingEntityType.Company, "Create Date", "Date created",           AttributeType.Date),
-                new ConnectorDefaultMapping(ConnectorMappingEntityType.Company, "Client Type", "Client Type",           AttributeType.Date),
+                new ConnectorDefaultMapping(ConnectorMappingEntityType.Company, "Client Type", "Client Type",           AttributeType.String),
 
                 new ConnectorDefaultMapping(ConnectorMappingEntityType.Company, "Address 1", "Address 1",           AttributeType.String),
                 new ConnectorDefaultMapping(ConnectorMappingEntityType.Company, "Address 2", "Address 2",           AttributeType.String),

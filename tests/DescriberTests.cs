@@ -34,6 +34,8 @@ namespace ConnectorAbtracSQL.Tests
 
             var website = describer.GetDefaultMappings().Single(m => m.EntityType == ConnectorMappingEntityType.Company && m.TargetField == "Website");
             Assert.Equal("Website", website.SourceField);
+            var client_type = describer.GetDefaultMappings().Single(m => m.EntityType == ConnectorMappingEntityType.Company && m.SourceField == "Client Type");
+            Assert.Equal(AttributeType.String, client_type.AttributeType);
         }
 
         [Fact]
