@@ -420,7 +420,6 @@ WHERE j.UPSIZE_TS > ?";
                         CreateNullableAttrib("Job Category", "Job Category", reader),
                         CreateNullableAttrib("Job Type", "Job Type", reader),
                         CreateNullableAttrib("Job Status", "Job Status", reader),
-                        CreateAttrib("Job Contact", contact),
                         CreateNullableAttrib("Bill Recipient", "Bill Recipient", reader),
                         CreateNullableAttrib("Bill Recipient Role", "Recipient Role", reader),
                         CreateNullableAttrib("User Defined 1", "User Defined 1", reader),
