@@ -62,7 +62,11 @@ INSERT INTO Job ([Job Code], Client, [Job Contact], ProposalNumber, [Fixed Fee Q
         {
             var config = new AbtracSQLDescriber().GetDefaultConfig().ToList();
             config.Single(c => c.name == "SQL Server Connection String").value = _source;
-            config.Single(c => c.name == "Last Sync Timestamp").value = timestamp;
+            var timestamp_config = config.Single(c => c.name == "Last Sync Timestamp");
+            if (timestamp == null)
+                config.Remove(timestamp_config);
+            else
+                timestamp_config.value = timestamp;
             var engine = new AbtracSQLConnectorEngine(new ConnectorInfo { configuration = config }, null, run_type, inputs);
             return engine.RunImport();
         }
@@ -141,9 +145,7 @@ INSERT INTO Job ([Job Code], Client, [Job Contact], ProposalNumber, [Fixed Fee Q
             Assert.Equal("20", SavedTimestamp());
 
             // A first setup with no watermark setting at all reads every row.
-            var config = new AbtracSQLDescriber().GetDefaultConfig().Where(c => c.name != "Last Sync Timestamp").ToList();
-            config.Single(c => c.name == "SQL Server Connection String").value = _source;
-            Assert.Equal(2, new AbtracSQLConnectorEngine(new ConnectorInfo { configuration = config }, null, ConnectorRunType.Automatic).RunImport().Projects.Count);
+            Assert.Equal(2, Run(timestamp: null).Projects.Count);
         }
 
         [Fact]
